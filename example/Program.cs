@@ -3,27 +3,27 @@ using System.Text;
 namespace checksum {
     class program {
         static int Main(string[] args) {
-            if (args.Length < 3) {
-                Console.WriteLine("usage: example SELECTION FILE TEXT");
-                return 1;
-            }
-            StringBuilder name = new StringBuilder(64);
-            util.ControlName(name);
-            Console.WriteLine(name);
+            StringBuilder result = new StringBuilder(129);
+            util.ControlName(result);
+            Console.WriteLine(result);
             util.About();
-            util.dprintf("example: " + string.Join(" ", args));
-
-            // The library sums bytes, so the text goes in as UTF-8 carried one byte per char.
+            util.dprintf("example");
             string text = util.toutf8(args[2]);
-            var sums = new Func<string, int, StringBuilder, int>[] { util.Adler32String, util.CRC32String,
-                util.RSP32String, util.MD5String, util.MD5_32String, util.SHA1String, util.SHA256String,
-                util.SHA512String_k };
-            foreach (var sum in sums) {
-                StringBuilder result = new StringBuilder(129);
+            foreach (var sum in new Func<string, int, StringBuilder, int>[] { util.Adler32String, util.CRC32String,
+                    util.RSP32String, util.MD5String, util.MD5_32String, util.SHA1String, util.SHA256String,
+                    util.SHA512String_k }) {
                 sum(text, text.Length, result);
                 Console.WriteLine(sum.Method.Name + ": " + result);
             }
-            return 0;
+            int code = util.NewCheckSumFile_alladin(args[0], args[1]);
+            while (code == 0 && util.GetStatus() == 1) {
+                Console.WriteLine(util.GetProgress() + "%");
+                Thread.Sleep(100);
+            }
+            if (code != 0) Console.WriteLine("can't start: " + code);
+            else if (util.GetSum(result) > 0) Console.WriteLine(args[0] + ": " + result);
+            else Console.WriteLine("return value: " + util.GetReturnValue());
+            return code;
         }
     }
 }

@@ -1,7 +1,4 @@
-/* Stand-in for Windows' kernel32.dll: only OutputDebugString, which writes to standard error,
-   where a debug viewer would show the line. */
+/* Stand-in for Windows' kernel32.dll: OutputDebugString writes to standard error. */
 #include <stdio.h>
 
-void OutputDebugString(const char *s) {
-    fprintf(stderr, "%s\n", s);
-}
+void OutputDebugString(const char *s) { fprintf(stderr, "%s\n", s); }
