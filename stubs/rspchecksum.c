@@ -41,7 +41,7 @@ static int sum(int kind, FILE *f, const char *s, int len, char *out) {
     unsigned char buf[65536], *p = f ? buf : malloc(len + 1), d[EVP_MAX_MD_SIZE];
     uLong z = kind == Adler32; /* Adler-32 starts at 1, the others at 0 */
     size_t i, n = f ? 0 : stringtobyte(p, s, len);
-    unsigned size;
+    unsigned bytes;
     if (md) EVP_DigestInit_ex(md, type, 0);
     do {
         if (f) n = fread(p, 1, sizeof buf, f);
@@ -52,10 +52,10 @@ static int sum(int kind, FILE *f, const char *s, int len, char *out) {
     } while (f && step(n));
     if (!f) free(p);
     if (!md) return sprintf(out, "%08lx", z);
-    EVP_DigestFinal_ex(md, d, &size);
+    EVP_DigestFinal_ex(md, d, &bytes);
     EVP_MD_CTX_free(md);
-    for (i = 0; i < size; i++) sprintf(out + 2 * i, "%02x", d[i]);
-    return 2 * size;
+    for (i = 0; i < bytes; i++) sprintf(out + 2 * i, "%02x", d[i]);
+    return 2 * bytes;
 }
 
 #define TEXTSUM(kind, suffix) \
