@@ -86,7 +86,6 @@ namespace checksum {
         }
 
         public static string toutf8(string data) {
-            UTF8Encoding utf8c = new UTF8Encoding();
             byte[] utf8 = Encoding.UTF8.GetBytes(data);
             return bytetostring_csharp(utf8);
         }
