@@ -14,21 +14,21 @@ namespace checksum {
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern int About();
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int Adler32String(string _string, int lenght, StringBuilder out_string);
+        public static extern int Adler32String(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int SHA1String(string _string, int lenght, StringBuilder out_string);
+        public static extern int SHA1String(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int MD5String(string _string, int lenght, StringBuilder out_string);
+        public static extern int MD5String(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int RSP32String(string _string, int lenght, StringBuilder out_string);
+        public static extern int RSP32String(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int CRC32String(string _string, int lenght, StringBuilder out_string);
+        public static extern int CRC32String(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int SHA256String(string _string, int lenght, StringBuilder out_string);
+        public static extern int SHA256String(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int SHA512String_k(string _string, int lenght, StringBuilder out_string);
+        public static extern int SHA512String_k(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int MD5_32String(string _string, int lenght, StringBuilder out_string);
+        public static extern int MD5_32String(string _string, int length, StringBuilder out_string);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
         private static extern int NewCheckSumFile(string CheckSelection, string InputFile);
         [DllImport("rspchecksum.dll", CallingConvention = CallingConvention.StdCall)]
